@@ -994,7 +994,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	}
 	
 	public void Shop_IAP(string _id) {
-		GameUtils.MakePurchase(new PriceData{s_iap=_id}, (__x, __r) => {
+		GameUtils.MakePurchase(new PriceData{s_iapID=_id}, (__x, __r) => {
 			RemoveAllViews(UIView.Connecting);
 		}, () => {
 			RemoveAllViews(UIView.Connecting);
@@ -1004,7 +1004,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	}
 	
 	public void Shop_IAP_Bundle(string _id) {
-		GameUtils.MakePurchase(new PriceData{s_iap=_id}, (__x, __r) => {
+		GameUtils.MakePurchase(new PriceData{s_iapID=_id}, (__x, __r) => {
 			RemoveAllViews(UIView.Connecting);
 			comp_IAP.Refresh();
 		}, () => {
