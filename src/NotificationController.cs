@@ -8,16 +8,15 @@ public class NotificationController : MonoBehaviour {
 
 
     public string detectAndCancelAllNotification() {
-        return string.Empty;
+        return LocalNotifications.CancelAll();
     }
 
     public void setNotification(int second, string title, string desc, string _data = null, int _id = 0) {
-     
-
+        LocalNotifications.Schedule(_id, second, title, desc, _data);
     }
 
     public void registerNotification() {
-        
+        LocalNotifications.RequestPermission();
     }
 
     public void addListeners() {

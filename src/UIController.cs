@@ -268,7 +268,25 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	}
 	
 	bool b_rec_bundle;
+	/// <summary>
+	/// Offers the bundle the player lacks next, at most once every 3 days (from the creation time
+	/// on).
+	/// </summary>
 	public void Title_Recommend_Bundle() {
+		if (TimeSpan.FromSeconds(TimeController.Instance.d_currentTime - PlayerData.Instance.d_rec_bundle2_bundle3_real).TotalDays < 3) {
+			return;
+		}
+		PlayerData.Instance.d_rec_bundle2_bundle3 = TimeController.Instance.d_currentTime;
+		if (!PlayerData.Instance.b_bundle1) {
+			rb1();
+		} else if (!PlayerData.Instance.b_bundle2) {
+			PlayerData.Instance.b_rec_bundle2 = true;
+			rb2();
+		} else if (!PlayerData.Instance.b_bundle3) {
+			PlayerData.Instance.b_rec_bundle3 = true;
+			rb3();
+		}
+		PlayerData.SaveAndWrite();
 	}
 	
 	/// <summary>
@@ -591,7 +609,27 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 		}
 	}
 
+	/// <summary>
+	/// Counts paid power uses; at config.i_rec_freeItem it offers the next free-item product the
+	/// player lacks.
+	/// </summary>
 	public void Game_Item_Recommend() {
+		PlayerData.Instance.i_item_used++;
+		if (PlayerData.Instance.i_item_used < GameSettings.Instance.config.i_rec_freeItem) {
+			return;
+		}
+		PlayerData.Instance.i_item_used = 0;
+		if (!PlayerData.Instance.b_rec_freeItemTwoTimes && !PlayerData.Instance.b_freeItemTwoTimes_perDay) {
+			PlayerData.Instance.b_rec_freeItemTwoTimes = true;
+			r2i();
+		} else if (!PlayerData.Instance.b_rec_freeItemTwoTimesUpgrade && !PlayerData.Instance.b_freeItemTwoTimes_perDay) {
+			PlayerData.Instance.b_rec_freeItemTwoTimesUpgrade = true;
+			r2iu();
+		} else if (!PlayerData.Instance.b_rec_freeItemFiveTimes && !PlayerData.Instance.b_freeItemFiveTimes_perDay) {
+			PlayerData.Instance.b_rec_freeItemFiveTimes = true;
+			r5i();
+		}
+		PlayerData.SaveAndWrite();
 	}
 	
 	public bool b_pressedBack;
@@ -661,10 +699,10 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 		}
 
 		if (AdsController.Instance.CanShowIncentivizedAd()) {
-			if (f_shop_watchAd_invalidateTimer > 0f) {
+			if (f_game_continue_invalidateTimer > 0f) {
 				return;
 			}
-			f_shop_watchAd_invalidateTimer = 1f;
+			f_game_continue_invalidateTimer = 1f;
 			AdsController.Instance.ShowIncentivizedAd(Game_Clicked_Continue_Finish_Log);
 		} else {
 			Game_Clicked_Continue_Finish();
@@ -965,7 +1003,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	float f_shop_watchAd_invalidateTimer;
 	
 	/// <summary>
-	/// A 1 s debounce, shared with the continue button's timer.
+	/// A 1 s debounce of its own; the continue button has its own timer.
 	/// </summary>
 	public void Shop_WatchAD() {
 		if (f_shop_watchAd_invalidateTimer > 0f) {
@@ -1128,6 +1166,9 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	
 	public void SetNotifications() {
 		bool b = PlayerData.Instance.b_notif;
+		if (!b) {
+			return;
+		}
 
 		if (b) {
 			NotificationController.Instance.registerNotification();
@@ -1138,8 +1179,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 				NotificationController.Instance.setNotification((int)t_2, Localization.Get("game_name"), Localization.Get("daily_notification"), "notif_daily_reward", 2);
 			}
 		}
-		// Comeback reminders at 7, 15 and 30 days (604800, 1296000 and 2592000 s). These are
-		// scheduled even when b_notif is off.
+		// Comeback reminders at 7, 15 and 30 days (604800, 1296000 and 2592000 s).
 		NotificationController.Instance.setNotification(604800, Localization.Get("game_name"), Localization.Get("long_time_no_login_notification"), "notif_7days", 3);
 		NotificationController.Instance.setNotification(1296000, Localization.Get("game_name"), Localization.Get("long_time_no_login_notification"), "notif_15days", 4);
 		NotificationController.Instance.setNotification(2592000, Localization.Get("game_name"), Localization.Get("long_time_no_login_notification"), "notif_30days", 5);
@@ -1276,7 +1316,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 				});
 			}, () => {
 				PlayerData.Instance.b_askedRating = true;
-				PlayerData.Instance.b_ratingLater = false;
+				PlayerData.Instance.b_ratingLater = true;
 				PlayerData.Instance.d_askForRatingTime = Ixnonia.Utils.DateTimeToUnixTimestamp(TimeController.Instance.currentTime);
 				PlayerData.SaveAndWrite();
 				RemoveViewOnTop();
