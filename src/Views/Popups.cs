@@ -3,6 +3,27 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
+/// A view that Escape closes when it is on top: backBtn's callback runs, or the view goes Back when
+/// it has no such button.
+/// </summary>
+public class BackViewComponent : GenericMenuViewComponent {
+	protected virtual GenericMenuViewBtn backBtn {
+		get { return null; }
+	}
+
+	void LateUpdate(){
+		if (!isShowing || UIController.Instance == null || !UIController.Instance.LateUpdate_BackBtn((UIView)Enum.Parse(typeof(UIView), view))) {
+			return;
+		}
+		if (backBtn == null) {
+			UIController.Instance.Back();
+		} else if (backBtn.gameObject.activeInHierarchy) {
+			Ixnonia.Utils.Callback(backBtn.a_callback);
+		}
+	}
+}
+
+/// <summary>
 /// A message with OK, or with yes and no. A missing callback closes the popup.
 /// </summary>
 public class PopupComponent : GenericMenuViewComponent {
@@ -70,7 +91,11 @@ public class PopupComponent : GenericMenuViewComponent {
 	}
 }
 
-public class PopupGemComponent : GenericMenuViewComponent {
+public class PopupGemComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_no.gameObject.activeSelf ? btn_no : btn_ok; }
+	}
+
 	public UILabel lbl_msg;
 	public UILabel lbl_gem;
 	public GenericMenuViewBtn btn_ok;
@@ -113,7 +138,11 @@ public class PopupGemComponent : GenericMenuViewComponent {
 /// <summary>
 /// Used both for the UFO gems (UFO_Gem) and the daily reward (Daily_Reward).
 /// </summary>
-public class UFOGemComponent : GenericMenuViewComponent {
+public class UFOGemComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close.gameObject.activeSelf ? btn_close : btn_ok; }
+	}
+
 	public UILabel lbl_title;
 	public UILabel lbl_coins;
 	public GenericMenuViewBtn btn_ok;
@@ -160,7 +189,11 @@ public class UFOGemComponent : GenericMenuViewComponent {
 	}
 }
 
-public class UFOIAPComponent : GenericMenuViewComponent {
+public class UFOIAPComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public UILabel lbl_gem;
 	public UILabel lbl_price;
 	public UILabel lbl_orgPrice;
@@ -181,7 +214,11 @@ public class UFOIAPComponent : GenericMenuViewComponent {
 /// <summary>
 /// Yes rates the game, later asks again another day, and the comment button opens the form.
 /// </summary>
-public class PopupRatingComponent : GenericMenuViewComponent {
+public class PopupRatingComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_later; }
+	}
+
 	public GenericMenuViewBtn btn_yes;
 	public GenericMenuViewBtn btn_later;
 	public GenericMenuViewBtn btn_comment;
@@ -196,7 +233,11 @@ public class PopupRatingComponent : GenericMenuViewComponent {
 	}
 }
 
-public class PopupCommentComponent : GenericMenuViewComponent {
+public class PopupCommentComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_cancel; }
+	}
+
 	public class Form {
 		public bool b_gameplay;
 		public bool b_control;
@@ -246,7 +287,11 @@ public class PopupCommentComponent : GenericMenuViewComponent {
 /// <summary>
 /// Offers one store bundle.
 /// </summary>
-public class PopupPackageComponent : GenericMenuViewComponent {
+public class PopupPackageComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public UITexture tex_title;
 	public UISprite spr_title;
 	public UILabel lbl_desc;
@@ -266,7 +311,11 @@ public class PopupPackageComponent : GenericMenuViewComponent {
 	}
 }
 
-public class PopupGiftCodeComponent : GenericMenuViewComponent {
+public class PopupGiftCodeComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public UIInput inp_code;
 	public GenericMenuViewBtn btn;
 	public GenericMenuViewBtn btn_close;
@@ -283,7 +332,11 @@ public class PopupGiftCodeComponent : GenericMenuViewComponent {
 /// <summary>
 /// The headstart offers: watch an ad for it, or close.
 /// </summary>
-public class HeadstartComponent_DC : GenericMenuViewComponent {
+public class HeadstartComponent_DC : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public GenericMenuViewBtn btn_watch;
 	public GenericMenuViewBtn btn_close;
 
@@ -311,7 +364,11 @@ public class HeadstartComponent_Theme : HeadstartComponent_DC {
 	}
 }
 
-public class MPComponent_Popup : GenericMenuViewComponent {
+public class MPComponent_Popup : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_no; }
+	}
+
 	public UILabel lbl_msg;
 	public GenericMenuViewBtn btn_yes;
 	public GenericMenuViewBtn btn_no;

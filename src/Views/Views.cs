@@ -41,7 +41,11 @@ public class AchievementRow : MonoBehaviour {
 /// <summary>
 /// Lists the achievements; a completed one can be claimed.
 /// </summary>
-public class AchievementComponent : GenericMenuViewComponent {
+public class AchievementComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public UIGrid grid;
 	public AchievementRow prefab_row;
 	public GenericMenuViewBtn btn_close;
@@ -149,7 +153,11 @@ public class GameOverComponent : GenericMenuViewComponent {
 	}
 }
 
-public class ResultComponent : GenericMenuViewComponent {
+public class ResultComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_home; }
+	}
+
 	public UILabel lbl_score;
 	public UILabel lbl_best;
 	public GenericMenuViewBtn btn_home;
@@ -171,7 +179,11 @@ public class ResultComponent : GenericMenuViewComponent {
 	}
 }
 
-public class MPComponent_Start : GenericMenuViewComponent {
+public class MPComponent_Start : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_back; }
+	}
+
 	public GenericMenuViewBtn btn_search;
 	public GenericMenuViewBtn btn_back;
 
@@ -183,7 +195,11 @@ public class MPComponent_Start : GenericMenuViewComponent {
 	}
 }
 
-public class MPComponent_Search : GenericMenuViewComponent {
+public class MPComponent_Search : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_cancel; }
+	}
+
 	public GenericMenuViewBtn btn_cancel;
 
 	protected override void OnBeginShow ()
@@ -193,7 +209,11 @@ public class MPComponent_Search : GenericMenuViewComponent {
 	}
 }
 
-public class MPComponent_Result : GenericMenuViewComponent {
+public class MPComponent_Result : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_home; }
+	}
+
 	public GenericMenuViewBtn btn_home;
 
 	protected override void OnBeginShow ()

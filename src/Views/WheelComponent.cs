@@ -12,7 +12,11 @@ public class WheelSpinner : MonoBehaviour {
 /// A five-slot wheel that stops on the index it is given. A free wheel is spun with btn_spin; an ad
 /// wheel first asks for the ad with btn_watch. Items won are offered on the ask panel.
 /// </summary>
-public class WheelComponent : GenericMenuViewComponent {
+public class WheelComponent : BackViewComponent {
+	protected override GenericMenuViewBtn backBtn {
+		get { return btn_close; }
+	}
+
 	public WheelSpinner wheel;
 	public UILabel lbl_result;
 	public GenericMenuViewBtn btn_spin;
