@@ -39,12 +39,14 @@ public static class Play {
     }
 
     /// <summary>
-    /// A new single-player game past the tutorial, on the board given row by row ("1 2 . .").
+    /// A new single-player game past the tutorial (headstart declined), on the board given row by row ("1 2 . .").
     /// </summary>
     public static void Game(params string[] _rows) {
         Title();
         PlayerData.Instance.b_showedTutorial = true;
         Click("btn_sp");
+        // A new player is offered the double-coin headstart on every new game.
+        if (Top == UIView.Headstart_DC) Click("btn_close");
         Assert.Equal(UIView.Game, Top);
         if (_rows.Length > 0) Board(_rows);
     }
