@@ -108,13 +108,6 @@ public class IAPController {
         l_restoredPurchases.Clear();
         DOTween.Sequence().AppendCallback(() => _ok());
     }
-
-    /// <summary>
-    /// Drops the store so that a new scene gets a new one.
-    /// </summary>
-    public static void Clear() {
-        instance = null;
-    }
 }
 
 public class AppConfigController {
