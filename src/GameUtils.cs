@@ -30,8 +30,8 @@ public static class GameUtils {
     }
 
     /// <summary>
-    /// Coins are paid at once. A store purchase shows Connecting and, once the store pays, grants
-    /// what was bought before ok runs.
+    /// Coins are paid at once. A store purchase shows Connecting until the store answers and, once it
+    /// pays, grants what was bought before ok runs.
     /// </summary>
     public static void MakePurchase(PriceData _p, Action<PriceData, InAppPurchaseInfo> _ok, Action _fail = null, Action _cancel = null) {
         if (_p.type != PriceType.IAP) {
@@ -53,6 +53,7 @@ public static class GameUtils {
             if (__i.productIdentifier != info.productIdentifier) return;
             IAPController.OnPurchaseSuccess -= success;
             IAPController.OnPurchaseFailed -= failed;
+            UIController.Instance.RemoveAllViews(UIView.Connecting);
             Grant(__i.ID);
             PlayerData.SaveAndWrite();
             _ok(_p, __i);
@@ -61,6 +62,7 @@ public static class GameUtils {
             if (__id != info.productIdentifier) return;
             IAPController.OnPurchaseSuccess -= success;
             IAPController.OnPurchaseFailed -= failed;
+            UIController.Instance.RemoveAllViews(UIView.Connecting);
             Ixnonia.Utils.Callback(_fail);
         };
         IAPController.OnPurchaseSuccess += success;
