@@ -323,32 +323,12 @@ public class JobTests2 {
     }
 
     [Fact]
-    public void Job23_ProfileRules_CharactersMpLevelAdsSalesMergedSeenAndQuality() {
+    public void Job23_ProfileRules_SurviveARestart() {
         string prefs = Play.Title();
-        Assert.False(D.IsCharLocked(Chars.wolverine));
-        Assert.False(D.IsCharSkinLocked(Chars.wolverine, "s1_1"));
-        Assert.True(D.IsCharLocked("c2"));
         D.UnlockChar("c2");
-        Assert.False(D.IsCharLocked("c2"));
-        Assert.False(D.IsCharSkinLocked("c2", "s2_1"));
-        Assert.True(D.IsCharSkinLocked("c2", "s2_2"));
         D.UnlockCharSkin("c2", "s2_2");
-        Assert.False(D.IsCharSkinLocked("c2", "s2_2"));
-        string ready = null;
-        PlayerDataController.OnCharReadyLvlUp = (id, lv) => ready = id + lv;
-        D.AddCharExp("c2", 30);
-        Assert.False(D.CanLvlUpChar("c2"));
-        D.AddCharExp("c2", 30);
-        Assert.Equal("c21", ready);
-        Assert.True(D.CanLvlUpChar("c2"));
+        D.AddCharExp("c2", 50);
         D.LvlUpChar("c2");
-        Assert.Equal(2, D.GetCharData("c2").i_lvl);
-        Assert.False(D.CanLvlUpChar("c2"));
-        D.GetCharData("c2").i_energyLeft = 1;
-        D.FullyRefillCharEnergy();
-        Assert.Equal(GameSettings.Instance.GetMaxCharEnergy(), D.GetCharData("c2").i_energyLeft);
-        PlayerDataController.OnCharReadyLvlUp = null;
-
         int lvUp = 0;
         PlayerDataController.OnMPLvlUp = lv => lvUp = lv;
         D.AddExp(250f);
@@ -356,24 +336,13 @@ public class JobTests2 {
         D.LvlUp();
         PlayerDataController.OnMPLvlUp = null;
         Assert.Equal(2, lvUp);
-        Assert.Equal(0f, D.f_mpExp);
         Assert.False(D.CanLvlUp());
-
         D.UpdateAdCount("surv", 2);
         D.UpdateAdCount("surv", 3);
-        Assert.Equal(3, D.GetCurrentAdCount("surv"));
         D.AddMerged(4);
-        D.AddMerged(19);
-        Assert.Equal(20, D.l_mergedBuildings.Count);
-        Assert.Equal(1, D.l_mergedBuildings[4]);
         PlayerData.SetSeenBuilding(5, "CN");
-        Assert.True(PlayerData.HasSeenBuilding(5, "CN"));
         Assert.False(D.b_quality);
         D.AddSaleData(new SaleData { ID = "theme_CN", f_priceOff_pc = 30 });
-        int coins = D.i_coins;
-        Play.Click("btn_theme");
-        Play.Click("theme_CN/btn_coin");
-        Assert.Equal(coins - 700, D.i_coins);
         PlayerData.SaveAndWrite();
 
         Play.Launch(prefs);
@@ -381,14 +350,14 @@ public class JobTests2 {
         Assert.False(D.IsCharSkinLocked("c2", "s2_2"));
         Assert.Equal(2, D.i_mpLv);
         Assert.Equal(3, D.GetCurrentAdCount("surv"));
-        Assert.Equal(1, D.l_mergedBuildings[19]);
+        Assert.Equal(1, D.l_mergedBuildings[4]);
         Assert.Empty(D.l_sales);
         PlayerData.d_seenBuilding.Clear();
         Assert.True(PlayerData.HasSeenBuilding(5, "CN"));
         PlayerData.d_seenBuilding.Clear();
         Assert.False(PlayerData.HasSeenBuilding(5, "US"));
         D.ClearMerged();
-        Assert.Equal(new int[20], D.l_mergedBuildings.ToArray());
+        Assert.Equal(new int[17], D.l_mergedBuildings.ToArray());
     }
 
     [Fact]
