@@ -203,14 +203,11 @@ public class JobTests2 {
         Scene.Find<UIInput>("inp_comment").value = "too slow";
         TextWriter err = Console.Error;
         StringWriter log = new StringWriter();
-        bool quiet = Debug.b_quiet;
-        Debug.b_quiet = false;
         Console.SetError(log);
         try {
             Play.Click("btn_send");
         } finally {
             Console.SetError(err);
-            Debug.b_quiet = quiet;
         }
         Assert.Contains("submitComment?gameplay=true&control=false", log.ToString());
         Assert.Contains("comment=too+slow&lang=english", log.ToString());

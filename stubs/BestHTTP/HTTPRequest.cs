@@ -10,7 +10,6 @@ namespace BestHTTP {
     public delegate void OnRequestFinishedDelegate(HTTPRequest req, HTTPResponse resp);
 
     public class HTTPResponse {
-        public int StatusCode { get; internal set; }
         public string DataAsText { get; internal set; }
     }
 
@@ -35,7 +34,7 @@ namespace BestHTTP {
                 HTTPResponse resp = null;
                 try {
                     using var m = await client.GetAsync(Uri);
-                    resp = new HTTPResponse { StatusCode = (int)m.StatusCode, DataAsText = await m.Content.ReadAsStringAsync() };
+                    resp = new HTTPResponse { DataAsText = await m.Content.ReadAsStringAsync() };
                 } catch (Exception) { }
                 r.finished.Enqueue((this, resp, frame));
             });

@@ -13,10 +13,8 @@ namespace DG.Tweening {
         internal bool killed, complete;
         internal int startFrame;
         internal Tween parent;
-        internal TweenCallback onComplete;
 
         public bool IsActive() => !killed && !complete;
-        public bool IsComplete() => complete;
         public float Duration() => dur;
 
         // complete: plays it to the end first, firing the callbacks left.
@@ -64,16 +62,12 @@ namespace DG.Tweening {
                 if (it.tween != null) it.tween.Goto(pos - it.at);
                 else if (!it.fired) { it.fired = true; Call(it.cb); }
             }
-            if (IsActive() && pos + Eps >= dur) {
-                complete = true;
-                Call(onComplete);
-            }
+            if (IsActive() && pos + Eps >= dur) complete = true;
         }
     }
 
     public static class TweenSettingsExtensions {
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 
     public static class DOTween {

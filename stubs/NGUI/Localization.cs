@@ -22,8 +22,6 @@ public static class Localization {
         return key != null && texts.TryGetValue(key, out var v) && !string.IsNullOrEmpty(v[cur]) ? v[cur] : key;
     }
 
-    public static bool Exists(string key) { Ensure(); return key != null && texts.ContainsKey(key); }
-
     static void Ensure() {
         if (texts != null) return;
         string p = Path.Combine(AppContext.BaseDirectory, "Resources", "Localization.csv");
@@ -31,7 +29,7 @@ public static class Localization {
     }
 
     // Replaces the data; the current language is kept when the new data has it, else the first one is used.
-    public static void Load(string csvText) {
+    static void Load(string csvText) {
         string old = langs != null && langs.Length > 0 ? langs[cur] : null;
         var rows = Parse((csvText ?? "").TrimStart('\uFEFF'));
         langs = rows.Count > 0 ? rows[0].GetRange(1, rows[0].Count - 1).ToArray() : new string[0];

@@ -153,10 +153,9 @@ public static class LocalNotifications {
 
     public static List<Item> l_scheduled = new List<Item>();
     public static string s_openedWith;
-    public static bool b_permission;
 
     public static void RequestPermission() {
-        b_permission = true;
+        Debug.Log("Notifications: permission asked");
     }
 
     public static void Schedule(int _id, int _seconds, string _title, string _text, string _data) {

@@ -35,6 +35,7 @@ public class IAPController {
     public bool b_testPays;
     public List<string> l_restoredPurchases = new List<string>();
     public List<string> l_requests = new List<string>();
+    List<string> l_bought = new List<string>();
     Dictionary<string, CN_PB.Product> d_products = new Dictionary<string, CN_PB.Product>();
 
     public static IAPController GetInstance() {
@@ -70,7 +71,7 @@ public class IAPController {
     }
 
     public bool HasBoughtAnyIAP() {
-        return false;
+        return l_bought.Count > 0;
     }
 
     public CN_PB.Product getProductByIAPID(string _id) {
@@ -99,7 +100,10 @@ public class IAPController {
         InAppPurchaseInfo info = PlatformSettings.currentPlatform.l_purchases.Find(x => x.productIdentifier == _productIdentifier);
         bool pays = b_testPays && info != null;
         DOTween.Sequence().AppendCallback(() => {
-            if (pays) Ixnonia.Utils.Callback(OnPurchaseSuccess, info);
+            if (pays) {
+                l_bought.Add(_productIdentifier);
+                Ixnonia.Utils.Callback(OnPurchaseSuccess, info);
+            }
             else Ixnonia.Utils.Callback(OnPurchaseFailed, _productIdentifier);
         });
     }

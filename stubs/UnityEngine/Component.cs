@@ -25,7 +25,6 @@ namespace UnityEngine {
             l.CopyTo(a);
             return a;
         }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
 
         static void Collect(GameObject g, Type t, bool inactive, List<Component> l) {
             if (!inactive && !g.activeInHierarchy) return;
@@ -49,9 +48,7 @@ namespace UnityEngine {
 
     public class MonoBehaviour : Behaviour {
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => coGen++;
         public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time);
-        public void CancelInvoke() => invGen++;
         public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
     }
 
@@ -63,7 +60,7 @@ namespace UnityEngine {
         internal Transform par;
         internal readonly List<Transform> kids = new List<Transform>();
 
-        public Vector3 localPosition { get; set; }
+        internal Vector3 localPosition { get; set; }
         public Vector3 position {
             get => par == null ? localPosition : par.position + localPosition;
             set => localPosition = par == null ? value : value - par.position;

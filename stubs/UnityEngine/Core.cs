@@ -7,8 +7,7 @@ using System.Net;
 
 namespace UnityEngine {
     public static class Debug {
-        public static bool b_quiet;
-        public static void Log(object message) { if (!b_quiet) Console.Error.WriteLine(Str(message)); }
+        public static void Log(object message) => Console.Error.WriteLine(Str(message));
         public static void LogWarning(object message) => Console.Error.WriteLine("[W] " + Str(message));
         public static void LogError(object message) => Console.Error.WriteLine("[E] " + Str(message));
         public static void LogException(Exception e) {
@@ -27,7 +26,7 @@ namespace UnityEngine {
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127, KeypadEnter = 271 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input {
         internal static List<KeyCode> keys;
@@ -41,7 +40,6 @@ namespace UnityEngine {
         public static bool isQuitRequested;
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor { get; set; }
-        public static string version { get; set; } = "1.0";
         public static void Quit() => isQuitRequested = true;
     }
 

@@ -1,28 +1,22 @@
 // Stand-in for Unity's engine (UnityEngine): Vector2/3/4, Color, Mathf and Random.
 using System;
-using System.Globalization;
 
 namespace UnityEngine {
     public struct Vector2 {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public override bool Equals(object o) => o is Vector2 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
     }
 
     public struct Vector3 {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public static Vector3 zero => new Vector3(0f, 0f, 0f);
-        public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
@@ -32,7 +26,6 @@ namespace UnityEngine {
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public override bool Equals(object o) => o is Vector3 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
     }
 
     public struct Vector4 {
@@ -45,13 +38,9 @@ namespace UnityEngine {
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color red => new Color(1f, 0f, 0f);
         public static Color green => new Color(0f, 1f, 0f);
-        public static Color blue => new Color(0f, 0f, 1f);
         public static Color yellow => new Color(1f, 0.92f, 0.016f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
     }
 
     public static class Mathf {
@@ -64,12 +53,7 @@ namespace UnityEngine {
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static int Abs(int value) => Math.Abs(value);
-        public static float Abs(float f) => Math.Abs(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
     }
 
     public static class Random {
@@ -77,6 +61,5 @@ namespace UnityEngine {
         public static void InitState(int seed) => rng = new System.Random(seed);
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static float value => (float)rng.NextDouble();
     }
 }

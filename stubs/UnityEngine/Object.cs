@@ -23,7 +23,6 @@ namespace UnityEngine {
         public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent);
 
         static T Clone<T>(T original, Transform parent) where T : Object {

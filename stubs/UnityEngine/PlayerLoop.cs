@@ -18,11 +18,6 @@ namespace UnityEngine {
 
     public sealed class WaitForEndOfFrame { }
 
-    public sealed class WaitForSeconds {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
     public static class PlayerLoop {
         const double Eps = 1e-5;
         sealed class Inv { public MonoBehaviour owner; public string name; public double at; public int gen; }
@@ -159,7 +154,6 @@ namespace UnityEngine {
                 switch (e.Current) {
                     case IEnumerator nested: co.stack.Push(nested); continue;
                     case Coroutine w: if (w.Dead) continue; co.kind = 2; co.wait = w; return;
-                    case WaitForSeconds s: co.until = Time.t + s.seconds; return;
                     case WaitForEndOfFrame _: co.kind = 1; return;
                     default: return;
                 }

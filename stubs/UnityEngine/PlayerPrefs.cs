@@ -10,7 +10,6 @@ namespace UnityEngine {
     public static class PlayerPrefs {
         sealed class Store {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
             public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
@@ -33,16 +32,13 @@ namespace UnityEngine {
         }
 
         public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; }
-        public static void SetFloat(string key, float value) { DeleteKey(key); S.floats[key] = value; }
         public static void SetString(string key, string value) { DeleteKey(key); S.strings[key] = value; }
         public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out var v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => S.floats.TryGetValue(key, out var v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out var v) ? v : defaultValue;
-        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
+        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.strings.ContainsKey(key);
 
         public static void DeleteKey(string key) {
             S.ints.Remove(key);
-            S.floats.Remove(key);
             S.strings.Remove(key);
         }
 
