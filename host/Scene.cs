@@ -151,6 +151,14 @@ public static class Scene {
         return l;
     }
 
+    /// <summary>
+    /// The views that take a tap: the top view and the top bar.
+    /// </summary>
+    static List<GenericMenuViewComponent> Tappable() {
+        List<GenericMenuViewComponent> l = Shown();
+        return l.Count > 2 ? new List<GenericMenuViewComponent> { l[0], l[l.Count - 1] } : l;
+    }
+
     static void Walk(Transform _t, string _path, Action<Transform, string> _a) {
         Dictionary<string, int> seen = new Dictionary<string, int>();
         for (int i = 0; i < _t.childCount; i++) {
@@ -166,10 +174,11 @@ public static class Scene {
     }
 
     /// <summary>
-    /// A clickable button in the shown views, by its path under the view or its own name.
+    /// A label or sprite in the shown views, or what takes a tap in the top view and the top bar, by
+    /// its path under the view or its own name.
     /// </summary>
     public static T Find<T>(string _name) where T : Component {
-        foreach (GenericMenuViewComponent v in Shown()) {
+        foreach (GenericMenuViewComponent v in typeof(UIWidget).IsAssignableFrom(typeof(T)) ? Shown() : Tappable()) {
             T found = null;
             Walk(v.transform, string.Empty, (t, p) => {
                 T c = t.GetComponent<T>();
@@ -191,18 +200,22 @@ public static class Scene {
     public static string Screen() {
         var stack = ui.viewController.l_menuStack;
         System.Text.StringBuilder sb = new System.Text.StringBuilder("views: " + string.Join(" > ", stack.ConvertAll(x => x.view)) + "\n");
+        List<GenericMenuViewComponent> tappable = Tappable();
         foreach (GenericMenuViewComponent v in Shown()) {
-            List<string> labels = new List<string>(), sprites = new List<string>(), btns = new List<string>();
+            List<string> labels = new List<string>(), sprites = new List<string>(), sliders = new List<string>(), btns = new List<string>();
             Walk(v.transform, string.Empty, (t, p) => {
                 UILabel l = t.GetComponent<UILabel>();
                 if (l != null && !string.IsNullOrEmpty(l.text)) labels.Add(p + "=\"" + l.text + "\"");
                 UISprite s = t.GetComponent<UISprite>();
                 if (s != null && !string.IsNullOrEmpty(s.spriteName)) sprites.Add(p + "=" + s.spriteName);
-                if (t.GetComponent<GenericMenuViewBtn>() != null && t.GetComponent<Collider>().enabled) btns.Add(p);
+                UISlider sld = t.GetComponent<UISlider>();
+                if (sld != null) sliders.Add(p + "=" + sld.value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture));
+                if (tappable.Contains(v) && t.GetComponent<GenericMenuViewBtn>() != null && t.GetComponent<Collider>().enabled) btns.Add(p);
             });
             sb.Append("[" + (v.view ?? v.name) + "]\n");
             if (labels.Count > 0) sb.Append("  labels: " + string.Join(" ", labels) + "\n");
             if (sprites.Count > 0) sb.Append("  sprites: " + string.Join(" ", sprites) + "\n");
+            if (sliders.Count > 0) sb.Append("  sliders: " + string.Join(" ", sliders) + "\n");
             if (btns.Count > 0) sb.Append("  click: " + string.Join(" ", btns) + "\n");
         }
         return sb.ToString();

@@ -181,13 +181,13 @@ public class GameController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Clears the board and the saved game; toTitle goes back to the title.
+    /// Clears the board and, unless keepSave, the saved game; toTitle goes back to the title.
     /// </summary>
-    public void Reset(bool _toTitle) {
+    public void Reset(bool _toTitle, bool _keepSave = false) {
         InitParts();
         b_tutorial = false;
         b_pendingSave = false;
-        PlayerPrefs.DeleteKey("Save");
+        if (!_keepSave) PlayerPrefs.DeleteKey("Save");
         if (_toTitle) SetState(GameState.Start);
     }
 
@@ -216,6 +216,14 @@ public class GameController : MonoBehaviour {
         SetState(GameState.Playing);
     }
 
+    void OnApplicationPause(bool _paused) {
+        if (_paused) SaveIfPending();
+    }
+
+    void OnApplicationQuit() {
+        SaveIfPending();
+    }
+
     public void SaveIfPending() {
         if (b_pendingSave) ForceSave();
     }
@@ -235,7 +243,7 @@ public class GameController : MonoBehaviour {
     public void QuitTutorial() {
         PlayerData.Instance.b_showedTutorial = true;
         PlayerData.SaveAndWrite();
-        Reset(true);
+        Reset(true, true);
     }
 
     public void Reverse() {
@@ -271,6 +279,9 @@ public class GameController : MonoBehaviour {
         for (int i = 0; i < 4; i++)
             for (int j = 0; j < 4; j++)
                 if (!Tile(i, j).b_empty) Tile(i, j).level = l[k++];
+        for (int i = 0; i < 4; i++)
+            for (int j = 0; j < 4; j++)
+                if (!Tile(i, j).b_empty) Merge(i, j);
         AfterPower();
     }
 
@@ -278,6 +289,8 @@ public class GameController : MonoBehaviour {
         Tile a = Tile((int)_a.x, (int)_a.y), b = Tile((int)_b.x, (int)_b.y);
         gc_tileMap.self_tileMap.ll_tiles[(int)_a.x][(int)_a.y] = b;
         gc_tileMap.self_tileMap.ll_tiles[(int)_b.x][(int)_b.y] = a;
+        foreach (Vector2 v in new[] { _a, _b })
+            if (!Tile((int)v.x, (int)v.y).b_empty) Merge((int)v.x, (int)v.y);
         AfterPower();
     }
 

@@ -76,7 +76,8 @@ public class GameSettings {
 }
 
 /// <summary>
-/// The build's platform values and its purchase list; "16" is no-ads.
+/// The build's platform values and its purchase list; "16" is no-ads, "ufo_iap1" the UFO's
+/// coinPack2 at half price.
 /// </summary>
 public class PlatformSettings {
     public static PlatformSettings currentPlatform { get; } = new PlatformSettings();
@@ -90,6 +91,8 @@ public class PlatformSettings {
         int[] gems = { 600, 3300, 7000, 15000 };
         for (int i = 0; i < gems.Length; i++) Add("coinPack" + (i + 1), gems[i]);
         Add("16", 0);
+        Add("ufo_iap1", gems[1]);
+        l_purchases[l_purchases.Count - 1].f_percent_off = 0.5f;
         foreach (string s in new[] { "bundle_newbie", "bundle_daily", "bundle_monthly", "bundle_theme_all", "bundle1", "bundle2", "bundle3", "doubleGem", "headstartBuilding", "freeItemFiveTimes", "freeItemTwoTimesSale", "freeItemTwoTimesUpgradeSale" }) Add(s, 0);
         foreach (string t in GameSettings.themes) {
             Add("theme_" + t, 0);

@@ -117,6 +117,16 @@ public class JobTests1 {
         Play.Click("btn_sp");
         Assert.Contains("Game", Play.Views);
         Assert.False(UI.comp_game.b_showTutorial);
+
+        // The tutorial leaves a saved game alone.
+        if (Play.Top == UIView.Headstart_DC) Play.Click("btn_close");
+        string rows = Play.Rows();
+        Play.Click("btn_home");
+        Play.Click("btn_tutorial");
+        Play.Click("btn_home");
+        Play.Click("btn_sp");
+        Play.Click("btn_sp_cont");
+        Assert.Equal(rows, Play.Rows());
     }
 
     [Fact]
@@ -136,6 +146,18 @@ public class JobTests1 {
         Assert.Equal(UIView.Game, Play.Top);
         Assert.Equal(rows, Play.Rows());
         Assert.Equal(next, G.i_next);
+
+        // A tile placed since the last save stays when the app is paused and killed, or when it quits.
+        for (int i = 0; i < 2; i++) {
+            Cell(3, i);
+            rows = Play.Rows();
+            if (i == 0) PlayerLoop.Pause(true);
+            else PlayerLoop.Quit();
+            Play.Launch(prefs);
+            Play.Click("btn_sp");
+            Play.Click("btn_sp_cont");
+            Assert.Equal(rows, Play.Rows());
+        }
     }
 
     [Fact]
@@ -181,6 +203,14 @@ public class JobTests1 {
         Play.Click("btn_ok");
         Assert.Equal(450, P.i_coins);
         Assert.Equal("5 . . .", Row0());
+        // A second offer, a second later, pays again.
+        P.i_coins = 0;
+        Cell(2, 0);
+        Play.Wait(1f);
+        Play.Click("btn_rewind");
+        Play.Click("btn_ad");
+        Assert.Equal(ads + 2, AdsController.Instance.i_shown);
+        Play.Click("btn_ok");
 
         P.i_coins = 0;
         Play.Click("btn_upgrade");
@@ -259,6 +289,18 @@ public class JobTests1 {
         Play.Wait(1f);
         Assert.Equal(UIView.Game, Play.Top);
         Assert.Equal(Localization.Get("reward_gem_" + (P.i_coins - coins)), won);
+
+        // Every sixth UFO is the store offer; unpaid it grants nothing, paid it adds its gems.
+        P.i_ufo_clicked = 5;
+        coins = P.i_coins;
+        Play.Click("btn_ufo");
+        Assert.Equal(UIView.UFO_IAP, Play.Top);
+        Assert.Equal("-50%", Play.Label("lbl_discount"));
+        Play.Click("btn_buy");
+        Assert.Equal(coins, P.i_coins);
+        IAPController.GetInstance().b_testPays = true;
+        Play.Click("btn_buy");
+        Assert.Equal(coins + 3300, P.i_coins);
     }
 
     [Fact]
@@ -285,6 +327,13 @@ public class JobTests1 {
         Assert.Equal(new List<string> { "Start" }, Play.Views);
         Assert.Equal(coins + 300, P.i_coins);
         Assert.Equal(Ixnonia.Utils.DateTimeToUnixTimestamp(System.DateTime.Now.Date.AddDays(1)), P.d_dailyReward);
+
+        // A reward that falls due while the app is in the background is offered when it comes back.
+        PlayerLoop.Pause(true);
+        P.d_dailyReward = 0;
+        PlayerLoop.Pause(false);
+        Play.Wait(0.5f);
+        Assert.Equal(UIView.Daily_Reward, Play.Top);
     }
 
     [Fact]

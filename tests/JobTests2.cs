@@ -91,6 +91,15 @@ public class JobTests2 {
         Assert.Equal(UIView.Popup, Play.Top);
         Assert.Equal(Localization.Get("restoreSuccess"), Play.Label("lbl_msg"));
         Assert.DoesNotContain("Connecting", Play.Views);
+
+        // A restore during a game saves it before the title is shown again.
+        Play.Game("1 2 . .", ". . . .", ". . . .", ". . . .");
+        Play.Click("btn_settings");
+        Play.Click("btn_restore");
+        Play.Click("btn_ok");
+        Play.Click("btn_sp");
+        Play.Click("btn_sp_cont");
+        Assert.Equal("1 2 . .", Play.Rows().Split('|')[0]);
     }
 
     [Fact]

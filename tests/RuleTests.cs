@@ -119,6 +119,18 @@ public class RuleTests {
     }
 
     [Fact]
+    public void SwapAndShuffleMergeTheGroupsTheyJoin() {
+        Play.Game("1 1 2 .", ". . 1 .", ". . . .", ". . . .");
+        UIController.Instance.comp_game.UsePowerForFree(UFOReward.Swap, true);
+        Play.Click("l_cells_2");
+        Play.Click("l_cells_6");
+        Assert.Equal(". . 2 .|. . 2 .|. . . .|. . . .", Play.Rows());
+        Play.Board("1 1 1 1", "1 1 1 1", "1 1 1 1", "1 1 1 .");
+        UIController.Instance.comp_game.UsePowerForFree(UFOReward.Shuffle, true);
+        Assert.Equal(1, GameController.Instance.gc_tileMap.self_tileMap.GetFilledCount());
+    }
+
+    [Fact]
     public void ContinuePicksAUsablePowerNeverAFreeShuffleAndResetsEveryWeight() {
         Play.Game(B("3 4 . ."));
         UnityEngine.Random.InitState(7);

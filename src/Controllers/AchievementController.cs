@@ -87,8 +87,7 @@ public class AchievementController : MonoBehaviour {
 }
 
 /// <summary>
-/// What the next UFO gives: every third UFO is the ad wheel, and a store offer when the store has
-/// one.
+/// What the next UFO gives: every sixth UFO is the store offer, the other thirds the ad wheel.
 /// </summary>
 public class UfoController : MonoBehaviour {
     public static UfoController Instance { get; private set; }
@@ -107,8 +106,8 @@ public class UfoController : MonoBehaviour {
     }
 
     public void Restart() {
-        currentReward = new Reward { s_iap = "coinPack2_ufo", s_iap_original = "coinPack2" };
-        currentReward.b_iap = PlatformSettings.currentPlatform.getInAppPurchaseInfoByID(currentReward.s_iap) != null;
+        currentReward = new Reward { s_iap = "ufo_iap1", s_iap_original = "coinPack2" };
+        currentReward.b_iap = PlayerData.Instance.i_ufo_clicked % 6 == 0 && PlatformSettings.currentPlatform.getInAppPurchaseInfoByID(currentReward.s_iap) != null;
         currentReward.b_ad = !currentReward.b_iap && PlayerData.Instance.i_ufo_clicked % 3 == 0;
     }
 
@@ -171,7 +170,8 @@ public class UIController_MP : MonoBehaviour {
     }
 
     public void Game_ReturnTitle() {
-        GameController.Instance.Reset(true);
+        if (GameController.Instance.m_state == GameState.Playing) GameController.Instance.ForceSave();
+        GameController.Instance.Reset(true, true);
     }
 
     public void Popup_Error(int _code, string _msg) {

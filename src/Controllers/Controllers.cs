@@ -153,6 +153,10 @@ public class DailyRewardController : MonoBehaviour {
         RefreshDailyReward();
     }
 
+    void OnApplicationPause(bool _paused) {
+        if (!_paused) RefreshDailyReward();
+    }
+
     public void RefreshDailyReward() {
         b_cachedDailyReward = TimeController.Instance.d_currentTime >= PlayerData.Instance.d_dailyReward;
     }

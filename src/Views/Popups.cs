@@ -150,7 +150,16 @@ public class UFOGemComponent : BackViewComponent {
 	public GenericMenuViewBtn btn_close;
 	public GenericMenuViewBtn btn_ad;
 	public GameObject go_extra;
-	public float f_invalidateTimer;
+	float f_invalidUntil;
+
+	/// <summary>
+	/// A 1 s debounce shared with the gem ad offer: it runs down with game time whether this view is
+	/// shown or not.
+	/// </summary>
+	public float f_invalidateTimer {
+		get { return Mathf.Max(0f, f_invalidUntil - Time.time); }
+		set { f_invalidUntil = Time.time + value; }
+	}
 
 	public void Init(string _title, int _gem, Action _a_close, Action _a_ad, bool _ad){
 		Set(_title, _gem, null, null, _a_close, _ad);
@@ -178,13 +187,6 @@ public class UFOGemComponent : BackViewComponent {
 	public void EnableBtns(bool _b){
 		foreach (GenericMenuViewBtn b in new[] { btn_ok, btn_close, btn_ad }) {
 			b.GetComponent<Collider>().enabled = _b;
-		}
-	}
-
-	public override void Update(){
-		base.Update();
-		if (f_invalidateTimer > 0f) {
-			f_invalidateTimer = Mathf.Max(0f, f_invalidateTimer - Time.deltaTime);
 		}
 	}
 }

@@ -49,7 +49,7 @@ public class IAPController {
     void Init() {
         foreach (InAppPurchaseInfo info in PlatformSettings.currentPlatform.l_purchases) {
             CN_PB.Product p = new CN_PB.Product { id = info.productIdentifier };
-            float price = info.amount > 0 ? info.amount / 100f : 6f;
+            float price = (info.amount > 0 ? info.amount / 100f : 6f) * (1f - info.f_percent_off);
             p.metadata.localizedPriceString = "¥" + price;
             switch (info.ID) {
             case "bundle_newbie":
@@ -89,7 +89,8 @@ public class IAPController {
     }
 
     public ExtraInfo getExtraInfo(string _id) {
-        return new ExtraInfo();
+        InAppPurchaseInfo info = PlatformSettings.currentPlatform.getInAppPurchaseInfoByID(_id);
+        return new ExtraInfo { f_discount = info != null ? info.f_percent_off : 0f };
     }
 
     /// <summary>
