@@ -91,8 +91,7 @@ public class PlatformSettings {
         int[] gems = { 600, 3300, 7000, 15000 };
         for (int i = 0; i < gems.Length; i++) Add("coinPack" + (i + 1), gems[i]);
         Add("16", 0);
-        Add("ufo_iap1", gems[1]);
-        l_purchases[l_purchases.Count - 1].f_percent_off = 0.5f;
+        Add("ufo_iap1", gems[1], 0.5f);
         foreach (string s in new[] { "bundle_newbie", "bundle_daily", "bundle_monthly", "bundle_theme_all", "bundle1", "bundle2", "bundle3", "doubleGem", "headstartBuilding", "freeItemFiveTimes", "freeItemTwoTimesSale", "freeItemTwoTimesUpgradeSale" }) Add(s, 0);
         foreach (string t in GameSettings.themes) {
             Add("theme_" + t, 0);
@@ -100,8 +99,8 @@ public class PlatformSettings {
         }
     }
 
-    void Add(string _id, int _amount) {
-        l_purchases.Add(new InAppPurchaseInfo { ID = _id, productIdentifier = _id, amount = _amount });
+    void Add(string _id, int _amount, float _percentOff = 0f) {
+        l_purchases.Add(new InAppPurchaseInfo { ID = _id, productIdentifier = _id, amount = _amount, f_percent_off = _percentOff });
     }
 
     public InAppPurchaseInfo getInAppPurchaseInfoByID(string _id) {
