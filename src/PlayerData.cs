@@ -265,15 +265,15 @@ public class PlayerData
         if (_i <= 2) {
             return true;
         }
-        if (d_seenBuilding.ContainsKey(_i)) {
-            return d_seenBuilding[_i];
+        if (d_seenBuilding.ContainsKey(_i + _theme)) {
+            return d_seenBuilding[_i + _theme];
         }
         string s = "_" + _theme;
         s = s.Replace("_US", string.Empty);
-        d_seenBuilding[_i] = PlayerPrefs.HasKey("seen_" + _i + s);
-        return d_seenBuilding[_i];
+        d_seenBuilding[_i + _theme] = PlayerPrefs.HasKey("seen_" + _i + s);
+        return d_seenBuilding[_i + _theme];
     }
-    public static Dictionary<int, bool> d_seenBuilding = new Dictionary<int, bool>();
+    public static Dictionary<string, bool> d_seenBuilding = new Dictionary<string, bool>();
 
     /// <summary>
     /// Writes the pref and the cache at once; the pref is not flushed here.
@@ -282,7 +282,7 @@ public class PlayerData
         string s = "_" + _theme;
         s = s.Replace("_US", string.Empty);
         PlayerPrefs.SetInt("seen_" + _i + s, 1);
-        d_seenBuilding[_i] = true;
+        d_seenBuilding[_i + _theme] = true;
         if (PlayerDataController.OnSeenBuilding != null)
             PlayerDataController.OnSeenBuilding(_i);
     }

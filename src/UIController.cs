@@ -449,8 +449,6 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 			AdsController.Instance.ShowIncentivizedAd(() => {
 				RemoveViewOnTop();
 				viewController.OnTweenCompletion(() => {
-					PlayerData.Instance.i_headstart_dc++;
-					PlayerData.Instance.i_headstart++;
 					// The double-coin end time is set from now, not extended. For example,
 					// i_headstart_dc_min = 10 gives now + 600 s.
 					PlayerData.Instance.d_doubleCoin = TimeController.Instance.d_currentTime + GameSettings.Instance.i_headstart_dc_min * 60;
@@ -474,8 +472,6 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 			AdsController.Instance.ShowIncentivizedAd(() => {
 				RemoveViewOnTop();
 				viewController.OnTweenCompletion(() => {
-					PlayerData.Instance.i_headstart_b++;
-					PlayerData.Instance.i_headstart++;
 					Game_Headstart_Upgrade_Execute();
                     Game_Headstart_Recommend(false, true);
 				});
@@ -1073,7 +1069,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 	public void DailyReward() {
 		if (DailyRewardController.Instance.b_cachedDailyReward) {
 			Debug.Log("DailyReward cached");
-			int amount = 0;
+			int amount = GameSettings.Instance.i_dailyReward;
 			if (PlayerData.Instance.b_tripleDaily) {
 				amount = GameSettings.Instance.i_dailyReward * 3;
 			} else if (PlayerData.Instance.b_doubleDaily) {
@@ -1406,7 +1402,7 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn> {
 				PlayerData.Instance.i_coins += GameSettings.Instance.i_adsReward;
 				PlayerData.SaveAndWrite();
 				HaltGemUpdate();
-				NewGemPopup(_gem, Localization.Get("got_gems"), Localization.Get("confirm"), () => {
+				NewGemPopup(GameSettings.Instance.i_adsReward, Localization.Get("got_gems"), Localization.Get("confirm"), () => {
 					RemoveAllViews(UIView.Popup_Gem);
 					DOGemTrail(comp_popup_gem.btn_ok.transform.position);
 					_callback();

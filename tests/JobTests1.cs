@@ -350,11 +350,10 @@ public class JobTests1 {
         Play.Click("btn_watch");
         Assert.Equal(ads + 1, AdsController.Instance.i_shown);
         Assert.Contains("6", Play.Rows());
-        // The ad callback and Game_Headstart_Recommend both count the headstart.
-        Assert.Equal(2, P.i_headstart);
+        Assert.Equal(1, P.i_headstart);
         Assert.Equal(UIView.Game, Play.Top);
 
-        P.i_headstart = GameSettings.Instance.config.i_rec_bundle1 - 2;
+        P.i_headstart = GameSettings.Instance.config.i_rec_bundle1 - 1;
         Play.Click("btn_home");
         Play.Click("btn_sp");
         Play.Click("btn_sp_new");

@@ -282,6 +282,7 @@ public class JobTests2 {
         Play.Board("0 5 . .", ". . . .", ". . . .", ". . . .");
         int coins = D.i_coins;
         Play.Click("btn_stone");
+        Play.Click("l_cells_1");
         Play.Click("l_cells_0");
         Play.Click("btn_remove");
         Play.Click("l_cells_1");
@@ -360,7 +361,6 @@ public class JobTests2 {
         Assert.Empty(D.l_sales);
         PlayerData.d_seenBuilding.Clear();
         Assert.True(PlayerData.HasSeenBuilding(5, "CN"));
-        PlayerData.d_seenBuilding.Clear();
         Assert.False(PlayerData.HasSeenBuilding(5, "US"));
         D.ClearMerged();
         Assert.Equal(new int[17], D.l_mergedBuildings.ToArray());

@@ -157,7 +157,7 @@ namespace GC {
             List<Vector2> ex = new List<Vector2>();
             for (int i = 0; i < m_gc.gc_tileMap.self_tileMap.size_x; i++)
                 for (int j = 0; j < m_gc.gc_tileMap.self_tileMap.size_y; j++)
-                    if (m_gc.gc_tileMap.self_tileMap.ll_tiles[i][j].b_empty && GameUtils.GetTileType(m_gc.gc_tileMap.self_tileMap.ll_tiles[i][j].level) == TileType.Stone)
+                    if (m_gc.gc_tileMap.self_tileMap.ll_tiles[i][j].b_empty || GameUtils.GetTileType(m_gc.gc_tileMap.self_tileMap.ll_tiles[i][j].level) != TileType.Stone)
                         ex.Add(new Vector2(i, j));
             b_openedSelection = true;
             if (GameController.OnOpenSelection != null) GameController.OnOpenSelection(ex, Type.Remove_Stone);
