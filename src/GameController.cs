@@ -84,7 +84,7 @@ public class GameController : MonoBehaviour {
                 i_next = 1;
             } else {
                 for (int n = 0; n < 3; n++) {
-                    int x = UnityEngine.Random.Range(0, 4), y = UnityEngine.Random.Range(0, 4);
+                    int x = UnityEngine.Random.Range(0, gc_tileMap.self_tileMap.size_x), y = UnityEngine.Random.Range(0, gc_tileMap.self_tileMap.size_y);
                     if (!Tile(x, y).b_empty) continue;
                     Tile(x, y).b_empty = false;
                     Tile(x, y).level = UnityEngine.Random.Range(1, 3);
@@ -129,7 +129,7 @@ public class GameController : MonoBehaviour {
         for (int k = 0; k < l.Count; k++) {
             foreach (Vector2 d in new Vector2[] {new Vector2(1, 0), new Vector2(-1, 0), new Vector2(0, 1), new Vector2(0, -1)}) {
                 Vector2 v = l[k] + d;
-                if (v.x < 0 || v.y < 0 || v.x > 3 || v.y > 3 || l.Contains(v)) continue;
+                if (v.x < 0 || v.y < 0 || v.x >= gc_tileMap.self_tileMap.size_x || v.y >= gc_tileMap.self_tileMap.size_y || l.Contains(v)) continue;
                 Tile t = Tile((int)v.x, (int)v.y);
                 if (!t.b_empty && t.level == lvl) l.Add(v);
             }
@@ -160,21 +160,21 @@ public class GameController : MonoBehaviour {
     void AfterMove() {
         b_pendingSave = true;
         if (PlayerData.Instance.i_hScore < i_score) PlayerData.Instance.i_hScore = i_score;
-        if (m_state == GameState.Playing && gc_tileMap.self_tileMap.GetFilledCount() == 16) SetState(GameState.Continue);
+        if (m_state == GameState.Playing && gc_tileMap.self_tileMap.GetFilledCount() == gc_tileMap.self_tileMap.size_x * gc_tileMap.self_tileMap.size_y) SetState(GameState.Continue);
     }
 
     public Progress ToProgress() {
         Progress p = new Progress { i_next = i_next, i_score = i_score };
-        for (int j = 0; j < 4; j++)
-            for (int i = 0; i < 4; i++) p.lvls.Add(Tile(i, j).b_empty ? 0 : Tile(i, j).level);
+        for (int j = 0; j < gc_tileMap.self_tileMap.size_y; j++)
+            for (int i = 0; i < gc_tileMap.self_tileMap.size_x; i++) p.lvls.Add(Tile(i, j).b_empty ? 0 : Tile(i, j).level);
         return p;
     }
 
     void Load(Progress _p) {
-        for (int j = 0; j < 4; j++)
-            for (int i = 0; i < 4; i++) {
-                Tile(i, j).level = _p.lvls[j * 4 + i];
-                Tile(i, j).b_empty = _p.lvls[j * 4 + i] == 0;
+        for (int j = 0; j < gc_tileMap.self_tileMap.size_y; j++)
+            for (int i = 0; i < gc_tileMap.self_tileMap.size_x; i++) {
+                Tile(i, j).level = _p.lvls[j * gc_tileMap.self_tileMap.size_x + i];
+                Tile(i, j).b_empty = _p.lvls[j * gc_tileMap.self_tileMap.size_x + i] == 0;
             }
         i_next = _p.i_next;
         i_score = _p.i_score;
@@ -271,16 +271,16 @@ public class GameController : MonoBehaviour {
 
     public void Shuffle() {
         List<int> l = new List<int>();
-        for (int i = 0; i < 4; i++)
-            for (int j = 0; j < 4; j++)
+        for (int i = 0; i < gc_tileMap.self_tileMap.size_x; i++)
+            for (int j = 0; j < gc_tileMap.self_tileMap.size_y; j++)
                 if (!Tile(i, j).b_empty) l.Add(Tile(i, j).level);
         GenericUtils.Shuffle(l);
         int k = 0;
-        for (int i = 0; i < 4; i++)
-            for (int j = 0; j < 4; j++)
+        for (int i = 0; i < gc_tileMap.self_tileMap.size_x; i++)
+            for (int j = 0; j < gc_tileMap.self_tileMap.size_y; j++)
                 if (!Tile(i, j).b_empty) Tile(i, j).level = l[k++];
-        for (int i = 0; i < 4; i++)
-            for (int j = 0; j < 4; j++)
+        for (int i = 0; i < gc_tileMap.self_tileMap.size_x; i++)
+            for (int j = 0; j < gc_tileMap.self_tileMap.size_y; j++)
                 if (!Tile(i, j).b_empty) Merge(i, j);
         AfterPower();
     }

@@ -57,7 +57,7 @@ public class GameComponent : GenericMenuViewComponent {
 		base.OnBeginShow ();
 
 		for (int i = 0; i < l_cells.Count; i++) {
-			int x = i % 4, y = i / 4;
+			int x = i % GameController.Instance.gc_tileMap.self_tileMap.size_x, y = i / GameController.Instance.gc_tileMap.self_tileMap.size_x;
 			l_cells[i].SetCallback(() => OnCell(x, y));
 		}
 		btn_rewind.SetCallback (UIController.Instance.Game_Rewind);
