@@ -12,7 +12,7 @@ public class BackViewComponent : GenericMenuViewComponent {
 	}
 
 	void LateUpdate(){
-		if (!isShowing || UIController.Instance == null || !UIController.Instance.LateUpdate_BackBtn((UIView)Enum.Parse(typeof(UIView), view))) {
+		if (!isShowing || UIController.Instance == null || !UIController.Instance.LateUpdate_BackBtn(Enum.Parse<UIView>(view))) {
 			return;
 		}
 		if (backBtn == null) {
