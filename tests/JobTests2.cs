@@ -398,7 +398,7 @@ public class JobTests2 {
     }
 
     [Fact]
-    public void MendA_RatingLaterAsksAgainOnlyAfterADay() {
+    public void RatingLaterAsksAgainOnlyAfterADay() {
         FinishGame();
         Assert.Equal(UIView.Popup_Rating, Play.Top);
         Play.Click("btn_later");
@@ -416,7 +416,7 @@ public class JobTests2 {
     }
 
     [Fact]
-    public void MendB_NotificationsOffSchedulesNothingOnPauseOrQuit() {
+    public void NotificationsOffSchedulesNothingOnPauseOrQuit() {
         Play.Title();
         Play.Click("btn_settings");
         Play.Click("btn_notif");
@@ -430,7 +430,7 @@ public class JobTests2 {
     }
 
     [Fact]
-    public void MendC_TitleOffersTheNextBundleEveryThreeDaysAtMost() {
+    public void TitleOffersTheNextBundleEveryThreeDaysAtMost() {
         string prefs = Play.Title();
         Assert.Equal(UIView.Start, Play.Top);
         D.d_creationTime -= 3.1 * 86400;
@@ -456,7 +456,7 @@ public class JobTests2 {
     }
 
     [Fact]
-    public void MendD_PaidPowerUsesOfferTheFreeItemBundle() {
+    public void PaidPowerUsesOfferTheFreeItemBundle() {
         Play.Game(". . . .", ". . . .", ". . . .", ". . . .");
         D.i_coins = 5000;
         int n = GameSettings.Instance.config.i_rec_freeItem;
