@@ -133,8 +133,8 @@ public class UIController_Global : MonoBehaviour {
 
     void Awake() {
         Instance = this;
-        foreach (Component c in GetComponentsInChildren(typeof(GenericMenuViewComponent), true)) {
-            if (c != comp_top) viewController.SetMenuViewActive((GenericMenuViewComponent)c);
+        foreach (GenericMenuViewComponent c in GetComponentsInChildren(typeof(GenericMenuViewComponent), true)) {
+            if (c != comp_top) viewController.SetMenuViewActive(c);
         }
     }
 

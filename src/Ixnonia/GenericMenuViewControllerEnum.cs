@@ -86,8 +86,8 @@ public class GenericMenuViewControllerEnum<TView, TBtn> : MonoBehaviour where TV
     }
 
     protected virtual void Awake() {
-        foreach (Component c in GetComponentsInChildren(typeof(GenericMenuViewComponent), true)) {
-            viewController.SetMenuViewActive((GenericMenuViewComponent)c);
+        foreach (GenericMenuViewComponent c in GetComponentsInChildren(typeof(GenericMenuViewComponent), true)) {
+            viewController.SetMenuViewActive(c);
         }
         GenericMenuViewBtn.canClick = CanClick;
     }
